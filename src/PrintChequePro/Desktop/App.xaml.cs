@@ -14,6 +14,11 @@ namespace PrintChequePro.Desktop
 
         public static Window? MainWindowInstance { get; private set; }
 
+        public App()
+        {
+            InitializeComponent();
+        }
+
         protected override void OnLaunched(LaunchActivatedEventArgs args)
         {
             try

@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml;
 using PrintChequePro.Desktop.Data;
 using PrintChequePro.Desktop.Domain;
 using PrintChequePro.Desktop.Printing;
-using PrintChequePro.Desktop.Security;
 using Windows.Graphics.Printing;
 using Windows.UI.Popups;
 using Windows.ApplicationModel.DataTransfer;
