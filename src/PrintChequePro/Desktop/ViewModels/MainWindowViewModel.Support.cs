@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.UI.Xaml;
 
 namespace PrintChequePro.Desktop.ViewModels;
@@ -28,7 +29,7 @@ public partial class PayeeOption(Guid id, string displayName, DateTimeOffset cre
     /// The toolkit generates a public IsSelected property from this field that raises change
     /// notifications, so bound checkboxes update when it is set in code.
     /// </summary>
-    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    [ObservableProperty]
     private bool _isSelected;
 }
 

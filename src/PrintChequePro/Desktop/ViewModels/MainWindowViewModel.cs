@@ -290,10 +290,12 @@ public partial class MainWindowViewModel : ObservableObject
                     printer.IsDefault ? $"{printer.Name} (Default)" : printer.Name))
                 .ToList();
 
+            // Read before the list is replaced, since a bound ComboBox clears the selection then.
+            var previousPrinterName = SelectedPrinter?.Name;
             Printers = new ObservableCollection<PrinterOption>(options);
             // Keeps the previous printer if it is still installed, otherwise picks the Windows
             // default, otherwise the first printer.
-            SelectedPrinter = options.FirstOrDefault(option => option.Name == SelectedPrinter?.Name)
+            SelectedPrinter = options.FirstOrDefault(option => option.Name == previousPrinterName)
                 ?? options.FirstOrDefault(option => printers.First(printer => printer.Name == option.Name).IsDefault)
                 ?? options.FirstOrDefault();
 
