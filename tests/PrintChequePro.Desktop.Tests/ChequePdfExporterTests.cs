@@ -28,10 +28,13 @@ public sealed class ChequePdfExporterTests
     [Fact]
     public void Save_PrintsTheCrossingWithoutTheBearerMarkForACrossingWithoutBearer()
     {
-        var text = Text(Export("crossAcPayee"));
+        var pdf = Export("crossAcPayee");
+        var text = Text(pdf);
 
         Assert.Contains("A/C PAYEE ONLY", text);
         Assert.DoesNotContain("XXXX", text);
+        // The top bar sits 1.2 mm above the origin in the rotated frame, above the text.
+        Assert.Matches(@"\n0 3\.402 m [\d.]+ 3\.402 l S\r?\n", pdf);
     }
 
     [Fact]

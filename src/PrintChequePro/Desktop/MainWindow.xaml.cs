@@ -226,9 +226,11 @@ public sealed partial class MainWindow : Window
 
         var loadedPreset = ViewModel.LoadedAlignmentPreset;
         // Re-selecting the preset that is already loaded never prompts, even when it has unsaved
-        // edits.
+        // edits. Nor does a bank change: the loaded preset then belongs to the bank that was left
+        // and is no longer in AlignmentPresets, so it cannot be selected back.
         if (loadedPreset is not null &&
             loadedPreset.Id != requestedPreset.Id &&
+            ViewModel.AlignmentPresets.Contains(loadedPreset) &&
             ViewModel.HasUnsavedAlignmentChanges)
         {
             _updatingAlignmentPresetSelection = true;

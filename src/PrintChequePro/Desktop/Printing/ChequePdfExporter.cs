@@ -197,7 +197,7 @@ public static class ChequePdfExporter
         content.AppendLine($"{Number(Math.Cos(angle))} {Number(Math.Sin(angle))} {Number(-Math.Sin(angle))} {Number(Math.Cos(angle))} " +
             $"{Number(originX)} {Number(originY)} cm");
         var line = Points(CrossingLineInsetMm);
-        content.AppendLine($"0 {Number(-line)} m {Number(lineWidth)} {Number(-line)} l S");
+        content.AppendLine($"0 {Number(line)} m {Number(lineWidth)} {Number(line)} l S");
         content.AppendLine($"0 {Number(-(rectangleHeight - line))} m {Number(lineWidth)} {Number(-(rectangleHeight - line))} l S");
         for (var index = 0; index < lines.Length; index++)
         {
