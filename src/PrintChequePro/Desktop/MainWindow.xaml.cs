@@ -409,9 +409,11 @@ public sealed partial class MainWindow : Window
 
         // The current culture is tried first and the invariant culture second, so "12,5" works
         // where comma is the decimal separator and "12.5" still parses. Text that parses in
-        // neither, including an empty box mid-edit, leaves the stored value unchanged.
-        if (!decimal.TryParse(textBox.Text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out var value) &&
-            !decimal.TryParse(textBox.Text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out value))
+        // neither, including an empty box mid-edit, leaves the stored value unchanged. Group
+        // separators are not allowed, so neither culture can read the other's decimal mark as one.
+        var styles = System.Globalization.NumberStyles.Number & ~System.Globalization.NumberStyles.AllowThousands;
+        if (!decimal.TryParse(textBox.Text, styles, System.Globalization.CultureInfo.CurrentCulture, out var value) &&
+            !decimal.TryParse(textBox.Text, styles, System.Globalization.CultureInfo.InvariantCulture, out value))
         {
             return;
         }
