@@ -14,7 +14,7 @@ namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
         {
             Environment.SetEnvironmentVariable("MICROSOFT_WINDOWSAPPRUNTIME_BASE_DIRECTORY", AppContext.BaseDirectory); // Needed for Self-Contained
             Environment.SetEnvironmentVariable("MICROSOFT_WINDOWSAPPRUNTIME_BASE_DIRECTORY_PID", Environment.ProcessId.ToString(global::System.Globalization.CultureInfo.InvariantCulture)); // Needed for Self-Contained
-            NativeMethods.WindowsAppRuntime_EnsureIsLoaded();
+            global::System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(NativeMethods.WindowsAppRuntime_EnsureIsLoaded());
         }
     }
 }
