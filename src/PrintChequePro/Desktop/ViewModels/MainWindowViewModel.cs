@@ -283,7 +283,7 @@ public partial class MainWindowViewModel : ObservableObject
     {
         try
         {
-            var printers = DirectNorleRaer.GetInstalledPrinters();
+            var printers = DirectPrinter.GetInstalledPrinters();
             var options = printers
                 .Select(printer => new PrinterOption(
                     printer.Name,
@@ -444,7 +444,7 @@ public partial class MainWindowViewModel : ObservableObject
                 DateOnly.FromDateTime(DraftDate ?? DateTime.Today),
                 SelectedCrossing?.Key ?? "crossAcPayee");
 
-            PrintStatus = await DirectNorleRaer.PrintAsync(
+            PrintStatus = await DirectPrinter.PrintAsync(
                 SelectedPrinter.Name,
                 selectedTemplate.Template,
                 selectedTemplate.Preset,

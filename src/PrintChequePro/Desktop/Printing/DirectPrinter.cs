@@ -10,7 +10,7 @@ using Domain;
 /// draws one exact cheque page through the installed Windows printer driver and lets Windows submit
 /// the page through the spooler.
 /// </summary>
-public static class DirectNorleRaer
+public static class DirectPrinter
 {
     /// <summary>
     /// Lists every installed printer sorted by name, case-insensitive; the one matching the default
