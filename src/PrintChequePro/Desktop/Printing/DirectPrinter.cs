@@ -295,8 +295,6 @@ public static class DirectPrinter
 
     private static void DrawAmountWords(Graphics graphics, FieldPosition field, string value)
     {
-        const decimal SignatureRightInsetMm = 1m;
-
         using var font = new Font("Arial", (float)field.FontSizePt, FontStyle.Regular, GraphicsUnit.Point);
         using var format = new StringFormat
         {
@@ -307,7 +305,7 @@ public static class DirectPrinter
         // Each following line is indented another 1 mm and moved down 6 mm.
         foreach ((string line, int index) in WrapAmountWords(graphics, value, font, format, field).Select((line, index) => (line, index)))
         {
-            decimal indentMm = index * SignatureRightInsetMm;
+            decimal indentMm = index * AmountWordsFollowingLineXOffsetMm;
             float left = MmToDisplay(field.XMm + indentMm);
             float top = MmToDisplay(field.YMm + (index * AmountWordsLineHeightMm));
             float lineWidthMm = Math.Max(0f, MmToDisplay(field.WidthMm - indentMm));
@@ -328,7 +326,6 @@ public static class DirectPrinter
     /// </summary>
     private static List<string> WrapAmountWords(Graphics graphics, string value, Font font, StringFormat format, FieldPosition field)
     {
-        const decimal SignatureRightInsetMm = 1m;
         var lines = new List<string>();
         string[] paragraphs = value.Split('\n');
         for (int paragraphIndex = 0; paragraphIndex < paragraphs.Length; paragraphIndex++)
@@ -339,7 +336,7 @@ public static class DirectPrinter
                 string candidate = current.Length == 0 ? word : $"{current} {word}";
                 // The indent depends on the total line count across all paragraphs, matching
                 // DrawAmountWords.
-                decimal indentMm = lines.Count * SignatureRightInsetMm;
+                decimal indentMm = lines.Count * AmountWordsFollowingLineXOffsetMm;
                 float availableWidthMm = MmToDisplay(field.WidthMm - indentMm);
                 // The first word of a line is always kept even if too wide, so wrapping never
                 // loops or loses words.
