@@ -1239,7 +1239,7 @@ public partial class MainWindowViewModel : ObservableObject
             "crossAcPayeeNotNegotiableBearer" => "NOT NEGOTIABLE\nA/C PAYEE ONLY",
             _ => string.Empty
         };
-        var values = new Dictionary<string, (string Text, Windows.UI.Text.FontWeight Weight, double ExtraY)>
+        var values = new Dictionary<string, (string Text, Windows.UI.Text.FontWeight Weight, double Rotation)>
         {
             // The preview shows the date as eight digits with no separators, e.g. 5 March 2025
             // becomes 05032025.
@@ -1267,7 +1267,7 @@ public partial class MainWindowViewModel : ObservableObject
                     (double)field.FontSize * 96.0 / 72.0,
                     ToTextAlignment(field.Alignment),
                     value.Weight,
-                    value.ExtraY);
+                    value.Rotation);
             }));
     }
 
