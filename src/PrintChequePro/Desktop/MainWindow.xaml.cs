@@ -663,16 +663,14 @@ public sealed partial class MainWindow : Window
 
         MatchPreviewAspectRatio();
 
-        const double chequeWidth = ChequePreviewWidth;
-        const double chequeHeight = ChequePreviewHeight;
         var canvas = new Canvas
         {
-            Width = chequeWidth,
-            Height = chequeHeight,
+            Width = ChequePreviewWidth,
+            Height = ChequePreviewHeight,
             Background = new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.White),
             Clip = new Microsoft.UI.Xaml.Media.RectangleGeometry
             {
-                Rect = new Windows.Foundation.Rect(0, 0, chequeWidth, chequeHeight)
+                Rect = new Windows.Foundation.Rect(0, 0, ChequePreviewWidth, ChequePreviewHeight)
             }
         };
 
@@ -680,7 +678,7 @@ public sealed partial class MainWindow : Window
         // covers 18–76 mm of the 89 mm height.
         var securityBand = new Border
         {
-            Width = chequeWidth,
+            Width = ChequePreviewWidth,
             Height = 219.21259842519686,
             BorderBrush = new Microsoft.UI.Xaml.Media.SolidColorBrush(Windows.UI.Color.FromArgb(70, 8, 145, 178)),
             BorderThickness = new Thickness(0, 0, 0, 1),
@@ -697,7 +695,7 @@ public sealed partial class MainWindow : Window
         // mm is 64.25 DIPs.
         const double dipsPerMillimetre = 3.7795275590551185;
         var mainLineY = dipsPerMillimetre * 17;
-        AddPreviewLine(canvas, 5 * dipsPerMillimetre, mainLineY, chequeWidth - (5 * dipsPerMillimetre), mainLineY, Windows.UI.Color.FromArgb(110, 100, 116, 139));
+        AddPreviewLine(canvas, 5 * dipsPerMillimetre, mainLineY, ChequePreviewWidth - (5 * dipsPerMillimetre), mainLineY, Windows.UI.Color.FromArgb(110, 100, 116, 139));
 
         var bankName = ViewModel.SelectedBank?.Name ?? "Cheque Print Pro";
         var bankHeader = CreatePreviewText(bankName, 6 * dipsPerMillimetre, 4 * dipsPerMillimetre, 16, 265, Microsoft.UI.Text.FontWeights.SemiBold, Microsoft.UI.Xaml.TextAlignment.Left);
@@ -722,7 +720,7 @@ public sealed partial class MainWindow : Window
 
         if (fields.TryGetValue("payee", out var payeeField))
         {
-            DrawPayeeGuide(canvas, payeeField, chequeWidth, dipsPerMillimetre);
+            DrawPayeeGuide(canvas, payeeField, ChequePreviewWidth, dipsPerMillimetre);
         }
 
         if (fields.TryGetValue("amountFigures", out var amountFiguresField))
