@@ -19,7 +19,7 @@ public sealed class UpgradeRequiredEventArgs(decimal amount) : EventArgs
     public decimal Amount { get; } = amount;
 }
 
-public partial class PayeeOption(Guid id, string displayName, DateTimeOffset createdAt) : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
+public partial class PayeeOption(Guid id, string displayName, DateTimeOffset createdAt) : ObservableObject
 {
     public Guid Id { get; } = id;
     public string DisplayName { get; } = displayName;
