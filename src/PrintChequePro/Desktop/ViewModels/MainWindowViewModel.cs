@@ -829,7 +829,7 @@ public partial class MainWindowViewModel : ObservableObject
         // Uses the saved preferred preset name if this bank has it, otherwise "Ink tank printer",
         // otherwise the first preset in the seed order.
         SelectedAlignmentPreset = presets.FirstOrDefault(preset => string.Equals(preset.Name, preferredPresetName, StringComparison.OrdinalIgnoreCase))
-            ?? presets.FirstOrDefault(preset => preset.Name == "Ink tank printer")
+            ?? presets.FirstOrDefault(preset => preset.Name == SeedData.InkTankPresetName)
             ?? presets.FirstOrDefault();
 
         if (SelectedAlignmentPreset is not null)
@@ -926,7 +926,7 @@ public partial class MainWindowViewModel : ObservableObject
         // Each field view model also gets the matching Ink tank printer position as its reference
         // values, so every preset must hold the same field keys as the Ink tank printer preset or
         // Single throws.
-        var inkTankPreset = template.Presets.Single(preset => preset.Name == "Ink tank printer");
+        var inkTankPreset = template.Presets.Single(preset => preset.Name == SeedData.InkTankPresetName);
         var selectedPreset = template.Presets.Single(preset => preset.Id == presetId);
         // Remembers which preset the fields on screen came from; HasUnsavedAlignmentChanges and
         // the save, import and export checks all use this, not SelectedAlignmentPreset, which the
@@ -1040,7 +1040,7 @@ public partial class MainWindowViewModel : ObservableObject
         // before anything is saved.
         foreach (var template in templates)
         {
-            var inkTankPreset = template.Presets.Single(preset => preset.Name == "Ink tank printer");
+            var inkTankPreset = template.Presets.Single(preset => preset.Name == SeedData.InkTankPresetName);
             var selectedPreset = template.Presets.Single(preset => preset.Name == selectedPresetName);
 
             foreach (var field in selectedPreset.Fields)
